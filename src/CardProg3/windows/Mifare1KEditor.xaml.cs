@@ -22,7 +22,7 @@ namespace CardProg3.windows
         private Dongle dongle=new Dongle();
         private version _version;
         private Mifare1KReader spcr;
-        private CardInfo sci;
+        private CardLibrary.CardInfo sci;
         private byte[] datosTemporales;
         private dataSector.EstadoSector estadoDatos;
 
@@ -219,7 +219,7 @@ namespace CardProg3.windows
             catch { }
         }
 
-        private void leerSector(CardInfo info, byte sector, byte[] key)
+        private void leerSector(CardLibrary.CardInfo info, byte sector, byte[] key)
         {
             try
             {
