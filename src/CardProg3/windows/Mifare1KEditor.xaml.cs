@@ -237,15 +237,14 @@ namespace CardProg3.windows
             catch
             {
                 // When the read key fails, the read is retried with the key stored for this
-                // sector. If no such key exists, or the retry returns null, the sector is marked
-                // Erroneo. A throw from this retry is not caught here and goes up to leerTarjeta's
-                // handler.
+                // sector. If no such key exists, or the retry fails or returns null, the sector is
+                // marked Erroneo.
                 byte[] data = mifare1KData.GetSectorPassword(sector);
                 if (data != null)
                 {
-                    byte[] mifareData = this.spcr.ReadSector(this.sci, sector, data);
                     try
                     {
+                        byte[] mifareData = this.spcr.ReadSector(this.sci, sector, data);
                         if (mifareData != null)
                         {
                             mifare1KData.SetData(dataSector.EstadoSector.Leido, sector, mifareData);
@@ -524,11 +523,9 @@ namespace CardProg3.windows
             }
 
 
-            // The wait cursor is set before the null check, so when spcr is null the cursor stays
-            // Wait.
-            this.Cursor = Cursors.Wait;
             if (this.spcr == null)
                 return;
+            this.Cursor = Cursors.Wait;
             if (this.spcr.Open())
             {
                 try
@@ -656,9 +653,9 @@ namespace CardProg3.windows
                 return;
             }
 
-            this.Cursor = Cursors.Wait;
             if (this.spcr == null)
                 return;
+            this.Cursor = Cursors.Wait;
             if (this.spcr.Open())
             {
                 try
