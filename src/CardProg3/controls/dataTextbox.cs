@@ -97,15 +97,13 @@ namespace CardProg3.controls
                 try
                 {
                     text = text.PadRight(MaxLength, '\0');
-                    if (isInsert)
-                        text = text.Insert(CaretIndex, " ");
-                    else
+                    if (!isInsert)
                         text = text.Remove(CaretIndex, 1);
 
                 }
                 catch {}
-                // After the try block, a space is always inserted at the caret. The string is then
-                // cut back to MaxLength so its width stays fixed.
+                // After the try block, one space is inserted at the caret in both modes. The string
+                // is then cut back to MaxLength so its width stays fixed.
                 text = text.PadRight(MaxLength, '\0');
                 text = text.Insert(CaretIndex, " ");
                 text = text.Substring(0, MaxLength);
