@@ -44,6 +44,7 @@ namespace CardProg3.controls
         protected override void OnTextChanged(TextChangedEventArgs e)
         {
             this.corregirTexto(this.Text);
+            base.OnTextChanged(e);
         }
     }
 }

@@ -41,7 +41,7 @@ namespace IxreTix.Registro
                      // If the RegistrySubKey doesn't exist -> (null)
                      if ( sk1 != null) 
                      {
-                         RegistryKey skAppName = sk1.OpenSubKey(APPLICATION_NAME, RegistryKeyPermissionCheck.ReadWriteSubTree);
+                         RegistryKey skAppName = sk1.OpenSubKey(APPLICATION_NAME, RegistryKeyPermissionCheck.ReadSubTree);
                          if (skAppName != null)
                          {
                             string[] valores = skAppName.GetValueNames();
@@ -358,7 +358,7 @@ namespace IxreTix.Registro
             for (int i = 0; i < 18; i++)
             {
 
-                nuevaCadena += cadenaFija[Casualidad.Next(0, 38)];
+                nuevaCadena += cadenaFija[Casualidad.Next(0, cadenaFija.Length)];
 
             }
             return nuevaCadena;
