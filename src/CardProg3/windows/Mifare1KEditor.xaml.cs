@@ -211,12 +211,6 @@ namespace CardProg3.windows
             }
             this.spcr.Close();
             this.Cursor = Cursors.Arrow;
-            
-            try
-            {
-                throw new Exception();
-            }
-            catch { }
         }
 
         private void leerSector(CardLibrary.CardInfo info, byte sector, byte[] key)
@@ -622,11 +616,6 @@ namespace CardProg3.windows
             }
             this.Cursor = Cursors.Arrow;
             this.spcr.Close();
-            try
-            {
-                throw new Exception();
-            }
-            catch { }
         }
 
         private void radioTexto_Checked(object sender, RoutedEventArgs e)
@@ -710,12 +699,6 @@ namespace CardProg3.windows
                 }
             }
             this.spcr.Close();
-            try
-            {
-                throw new Exception();
-            }
-            catch { }
-
             this.Cursor = Cursors.Arrow;
         }
 
