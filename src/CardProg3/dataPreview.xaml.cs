@@ -254,11 +254,11 @@ namespace CardProg3
                     {
                         // Sector 0 shows only 2 rows because its block 0 is not listed. Adding 1
                         // maps row 0 to block 1.
-                        this.RequestShowData(this, new RequestedShowDataEvent(sector, (byte)(this.listaBloques.SelectedIndex + 1)));
+                        this.RequestShowData(this, new RequestedShowDataEvent(sector, this.listaBloques.SelectedIndex + 1));
                     }
                     else
                     {
-                        this.RequestShowData(this, new RequestedShowDataEvent(sector, (byte)this.listaBloques.SelectedIndex));
+                        this.RequestShowData(this, new RequestedShowDataEvent(sector, this.listaBloques.SelectedIndex));
                     }
                 }
             }

@@ -423,7 +423,7 @@ namespace CardProg3.windows
 
                     // ASCII decoding turns bytes above 0x7F into '?'. NUL bytes are shown as
                     // spaces.
-                    string temp = UTF8Encoding.ASCII.GetString(this.datosTemporales, bloque, Tamaño);
+                    string temp = Encoding.ASCII.GetString(this.datosTemporales, bloque, Tamaño);
                     this.sectorData.AppendText(temp.Replace('\0', ' '));
                     bloque += Tamaño;
 
@@ -597,7 +597,7 @@ namespace CardProg3.windows
 
                         this.mifare1KData.SetData(dataSector.EstadoSector.Leido, this.selectorSector.SelectedIndex, data);
 
-                        this.mifare1KData_RequestShowData(this, new RequestedShowDataEvent((byte)this.selectorSector.SelectedIndex, (byte)this.selectorBloque.SelectedIndex + modifier));
+                        this.mifare1KData_RequestShowData(this, new RequestedShowDataEvent((byte)this.selectorSector.SelectedIndex, this.selectorBloque.SelectedIndex + modifier));
                         
                         System.Windows.MessageBox.Show((String)Application.Current.FindResource("Datos Escritos"));
                     }
