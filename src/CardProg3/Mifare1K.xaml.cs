@@ -54,16 +54,14 @@ namespace CardProg3
                 this.datos[sector] = data;
 
                 //Actualización de cada sector
-                object ob = this.LayoutRoot.FindName("sector" + (sector + 1).ToString());
                 // The array slot is written before the controls are looked up, so datos can hold
                 // new data even when the controls below are not updated.
-                dataSector sect = (dataSector)ob;
+                dataSector sect = (dataSector)this.LayoutRoot.FindName("sector" + (sector + 1).ToString());
                 sect.Estado = estado;
                 sect.Datos = data;
 
                 //Actualización de cada sector en la vista composición
-                ob = LayoutRoot.FindName("dataPreview" + (sector + 1).ToString());
-                dataPreview prev = (dataPreview)ob;
+                dataPreview prev = (dataPreview)LayoutRoot.FindName("dataPreview" + (sector + 1).ToString());
                 prev.Estado = estado;
                 prev.Data = data;
             }
@@ -84,10 +82,9 @@ namespace CardProg3
             byte[] sectorData = datos[sector];
 
             //Obtenemos la referencia al control, para el estado
-            object obj = this.LayoutRoot.FindName("sector" + (sector + 1).ToString());
             // Any sector outside 0 to 15 throws on the array access above. A sector that was never
             // set returns null along with the control's current state.
-            dataSector dSector = (dataSector)obj;
+            dataSector dSector = (dataSector)this.LayoutRoot.FindName("sector" + (sector + 1).ToString());
             estado = dSector.Estado;  //Devolvemos el estado
 
             return sectorData;
@@ -101,9 +98,8 @@ namespace CardProg3
         public byte[] GetSectorPassword(int sector)
         {
             //Obtenemos la referencia al control
-            object obj = this.LayoutRoot.FindName("sector" + (sector + 1).ToString());
             // Each sector control keeps its own key, separate from the shared key in the pass box.
-            dataSector dSector = (dataSector)obj;
+            dataSector dSector = (dataSector)this.LayoutRoot.FindName("sector" + (sector + 1).ToString());
 
             return dSector.Password;
         }
@@ -116,33 +112,26 @@ namespace CardProg3
         {
             get
             {
-                try
+                // A 6-byte key is 12 hex digits once spaces are removed. For example, "FF FF
+                // FF FF FF FF" becomes six 0xFF bytes.
+                byte[] password = new byte[6];
+                string textoPass = this.pass.Text.Replace(" ", string.Empty);
+
+                // Wrong length throws with a localised message from application resources, so
+                // that resource key must exist.
+                if (textoPass.Length != 12)
                 {
-                    // A 6-byte key is 12 hex digits once spaces are removed. For example, "FF FF
-                    // FF FF FF FF" becomes six 0xFF bytes.
-                    byte[] password = new byte[6];
-                    string textoPass = this.pass.Text.Replace(" ", string.Empty);
-
-                    // Wrong length throws with a localised message from application resources, so
-                    // that resource key must exist.
-                    if (textoPass.Length != 12)
-                    {
-                        throw new Exception(((string)Application.Current.FindResource("Longitud Password Erronea")));
-                    }
-
-                    for (int i = 0; i < textoPass.Length; i += 2)
-                    {
-                        // Each pair of digits becomes one byte. A non-hex pair makes
-                        // Convert.ToByte throw a FormatException.
-                        password[i / 2] = Convert.ToByte(textoPass.Substring(i, 2), 16);
-                    }
-
-                    return password;
+                    throw new Exception((string)Application.Current.FindResource("Longitud Password Erronea"));
                 }
-                catch (Exception ex)
+
+                for (int i = 0; i < textoPass.Length; i += 2)
                 {
-                    throw ex;
+                    // Each pair of digits becomes one byte. A non-hex pair makes
+                    // Convert.ToByte throw a FormatException.
+                    password[i / 2] = Convert.ToByte(textoPass.Substring(i, 2), 16);
                 }
+
+                return password;
             }
         }
 
