@@ -51,8 +51,7 @@ namespace IxreTix.Registro
                             {
                                  if (elemval == keyA3M)
                                  {
-                                     string valor = (string)skAppName.GetValue(elemval);
-                                     return valor;   
+                                     return (string)skAppName.GetValue(elemval);
                                  }
                             }
                          }
@@ -149,10 +148,10 @@ namespace IxreTix.Registro
         public static void SetStringRegistryValueLanguage(string key, string stringValue)
         {
             RegistryKey skLocalMachine = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default).OpenSubKey(SOFTWARE_KEY, RegistryKeyPermissionCheck.ReadWriteSubTree);
-            RegistryKey SoftwareKey = skLocalMachine.CreateSubKey("CARDFIDELI3", RegistryKeyPermissionCheck.ReadWriteSubTree);
+            RegistryKey SoftwareKey = skLocalMachine.CreateSubKey(COMPANY_NAME, RegistryKeyPermissionCheck.ReadWriteSubTree);
             if (SoftwareKey != null)
             {
-                RegistryKey skAppName = SoftwareKey.CreateSubKey("CARDFIDELI3");
+                RegistryKey skAppName = SoftwareKey.CreateSubKey(APPLICATION_NAME);
                 if (skAppName != null)
                 {
                     skAppName.SetValue(key, stringValue);
