@@ -21,8 +21,8 @@ namespace CardProg3.windows
     {
         private Dongle dongle=new Dongle();
         private version _version;
-        private Mifare1KReader spcr;
-        private CardLibrary.CardInfo sci;
+        private Mifare1KReader lector;
+        private CardLibrary.CardInfo infoTarjeta;
         private byte[] datosTemporales;
         private dataSector.EstadoSector estadoDatos;
 
@@ -32,7 +32,7 @@ namespace CardProg3.windows
             try
             {
                 // An empty ID means no dongle is present. In demo mode no reader is created, so
-                // spcr stays null and every read or write returns early.
+                // lector stays null and every read or write returns early.
                 if (dongle.obtenerID() == "")
                 {
                     MessageBox.Show("Debe conectar el dongle al pc", "Error Dongle", MessageBoxButton.OK, MessageBoxImage.Error);
@@ -42,7 +42,7 @@ namespace CardProg3.windows
                 {
                     _version = version.NORNAL;
                     // The saved device index matches the numbers written in setDevice: 0 EVOLIS, 1
-                    // LGM_6600, 2 LGM_4200, 3 LGM_2200. Any other value leaves spcr null.
+                    // LGM_6600, 2 LGM_4200, 3 LGM_2200. Any other value leaves lector null.
                     switch (Properties.Settings.Default.device)
                     {
                         case 0:
@@ -125,25 +125,25 @@ namespace CardProg3.windows
             {
                 case Mifare1KReader.ReaderInterface.EVOLIS:
                     
-                    this.spcr = new Mifare1KReader(Mifare1KReader.ReaderInterface.EVOLIS);
+                    this.lector = new Mifare1KReader(Mifare1KReader.ReaderInterface.EVOLIS);
                     Properties.Settings.Default.device = 0;
                     this.headerBtnDevice.Imagen = (ImageSource)Application.Current.FindResource("Device_Evolis");
                     this.headerBtnDevice.Text = "Evolis";
                     break;
                 case Mifare1KReader.ReaderInterface.LGM_6600:
-                    this.spcr = new Mifare1KReader(Mifare1KReader.ReaderInterface.LGM_6600);
+                    this.lector = new Mifare1KReader(Mifare1KReader.ReaderInterface.LGM_6600);
                     Properties.Settings.Default.device = 1;
                     this.headerBtnDevice.Imagen = (ImageSource)Application.Current.FindResource("Device_LGM6600");
                     this.headerBtnDevice.Text = "LGM6600";
                     break;
                 case Mifare1KReader.ReaderInterface.LGM_4200:
-                    this.spcr = new Mifare1KReader(Mifare1KReader.ReaderInterface.LGM_4200);
+                    this.lector = new Mifare1KReader(Mifare1KReader.ReaderInterface.LGM_4200);
                     Properties.Settings.Default.device = 2;
                     this.headerBtnDevice.Imagen = (ImageSource)Application.Current.FindResource("Device_LGM6600");
                     this.headerBtnDevice.Text = "LGM4200";
                     break;
                 case Mifare1KReader.ReaderInterface.LGM_2200:
-                    this.spcr = new Mifare1KReader(Mifare1KReader.ReaderInterface.LGM_2200);
+                    this.lector = new Mifare1KReader(Mifare1KReader.ReaderInterface.LGM_2200);
                     Properties.Settings.Default.device = 3;
                     this.headerBtnDevice.Imagen = (ImageSource)Application.Current.FindResource("Device_LGM6600");
                     this.headerBtnDevice.Text = "LGM2200";
@@ -156,7 +156,7 @@ namespace CardProg3.windows
 
         private void leerTarjeta()
         {
-            if (this.spcr == null)
+            if (this.lector == null)
                 return;
             this.Cursor = Cursors.Wait;
             // Resetting the selectors here runs the selection handlers before any new data is
@@ -178,19 +178,19 @@ namespace CardProg3.windows
                 return;
             }
 
-            if (this.spcr.Open())
+            if (this.lector.Open())
             {
                 try
                 {
-                    this.sci = spcr.ReadInfo();
-                    mifare1KData.SetInfo(sci);
-                    if (this.sci != null)
+                    this.infoTarjeta = lector.ReadInfo();
+                    mifare1KData.SetInfo(infoTarjeta);
+                    if (this.infoTarjeta != null)
                     {
                         // Reads all 16 sectors with the same key. Each sector falls back to its
                         // own key inside leerSector.
                         for (byte i = 0; i < 16; i++)
                         {
-                            leerSector(this.sci, i, defaultKey);
+                            leerSector(this.infoTarjeta, i, defaultKey);
                         }
                     }
                     else
@@ -198,7 +198,7 @@ namespace CardProg3.windows
                         // No card answered. The port is closed and the cursor reset here, because
                         // the return skips the shared cleanup at the end of the method.
                         MessageBox.Show((String)Application.Current.FindResource("Tarjeta No Encontrada"));
-                        this.spcr.Close();
+                        this.lector.Close();
                         this.Cursor = Cursors.Arrow;
                         return;
                     }
@@ -209,7 +209,7 @@ namespace CardProg3.windows
                     MessageBox.Show(ex.Message);
                 }
             }
-            this.spcr.Close();
+            this.lector.Close();
             this.Cursor = Cursors.Arrow;
         }
 
@@ -217,7 +217,7 @@ namespace CardProg3.windows
         {
             try
             {
-                byte[] mifareData = this.spcr.ReadSector(this.sci, sector, key);
+                byte[] mifareData = this.lector.ReadSector(this.infoTarjeta, sector, key);
 
                 if (mifareData != null)
                 {
@@ -238,7 +238,7 @@ namespace CardProg3.windows
                 {
                     try
                     {
-                        byte[] mifareData = this.spcr.ReadSector(this.sci, sector, data);
+                        byte[] mifareData = this.lector.ReadSector(this.infoTarjeta, sector, data);
                         if (mifareData != null)
                         {
                             mifare1KData.SetData(dataSector.EstadoSector.Leido, sector, mifareData);
@@ -517,15 +517,15 @@ namespace CardProg3.windows
             }
 
 
-            if (this.spcr == null)
+            if (this.lector == null)
                 return;
             this.Cursor = Cursors.Wait;
-            if (this.spcr.Open())
+            if (this.lector.Open())
             {
                 try
                 {
-                    this.sci = spcr.ReadInfo();
-                    if (this.sci != null)
+                    this.infoTarjeta = lector.ReadInfo();
+                    if (this.infoTarjeta != null)
                     {
                         // Sector 0 drops block 0 from the selector, so adding 1 maps combo index 0
                         // to card block 1. Other sectors use the index as the block number
@@ -544,11 +544,11 @@ namespace CardProg3.windows
 
                         if (defaultSectorKey != null)
                         {
-                            this.spcr.WriteBlock(this.sci, (byte)this.selectorSector.SelectedIndex, (byte)(this.selectorBloque.SelectedIndex + modifier), defaultSectorKey, data);
+                            this.lector.WriteBlock(this.infoTarjeta, (byte)this.selectorSector.SelectedIndex, (byte)(this.selectorBloque.SelectedIndex + modifier), defaultSectorKey, data);
                         }
                         else
                         {
-                            this.spcr.WriteBlock(this.sci, (byte)this.selectorSector.SelectedIndex, (byte)(this.selectorBloque.SelectedIndex + modifier), defaultKey, data);
+                            this.lector.WriteBlock(this.infoTarjeta, (byte)this.selectorSector.SelectedIndex, (byte)(this.selectorBloque.SelectedIndex + modifier), defaultKey, data);
                         }
 
                         if (this.selectorSector.SelectedIndex > 0)
@@ -604,7 +604,7 @@ namespace CardProg3.windows
                     else
                     {
                         System.Windows.MessageBox.Show((String)Application.Current.FindResource("Tarjeta No Encontrada"));
-                        this.spcr.Close();
+                        this.lector.Close();
                         this.Cursor = Cursors.Arrow;
                         return;
                     }
@@ -615,7 +615,7 @@ namespace CardProg3.windows
                 }
             }
             this.Cursor = Cursors.Arrow;
-            this.spcr.Close();
+            this.lector.Close();
         }
 
         private void radioTexto_Checked(object sender, RoutedEventArgs e)
@@ -642,15 +642,15 @@ namespace CardProg3.windows
                 return;
             }
 
-            if (this.spcr == null)
+            if (this.lector == null)
                 return;
             this.Cursor = Cursors.Wait;
-            if (this.spcr.Open())
+            if (this.lector.Open())
             {
                 try
                 {
-                    this.sci = spcr.ReadInfo();
-                    if (this.sci != null)
+                    this.infoTarjeta = lector.ReadInfo();
+                    if (this.infoTarjeta != null)
                     {
                         byte[] data;
                         // Sector 0 sends 32 bytes, taken from the second and third block editors,
@@ -673,11 +673,11 @@ namespace CardProg3.windows
 
                         if (defaultSectorKey != null)
                         {
-                            this.spcr.WriteSector(this.sci, (byte)this.selectorSector.SelectedIndex, defaultSectorKey, data);
+                            this.lector.WriteSector(this.infoTarjeta, (byte)this.selectorSector.SelectedIndex, defaultSectorKey, data);
                         }
                         else
                         {
-                            this.spcr.WriteSector(this.sci, (byte)this.selectorSector.SelectedIndex, defaultKey, data);
+                            this.lector.WriteSector(this.infoTarjeta, (byte)this.selectorSector.SelectedIndex, defaultKey, data);
                         }
                         this.mifare1KData.SetData(dataSector.EstadoSector.Leido, this.selectorSector.SelectedIndex, data);
 
@@ -688,7 +688,7 @@ namespace CardProg3.windows
                     else
                     {
                         System.Windows.MessageBox.Show((String)Application.Current.FindResource("Tarjeta No Encontrada"));
-                        this.spcr.Close();
+                        this.lector.Close();
                         this.Cursor = Cursors.Arrow;
                         return;
                     }
@@ -698,7 +698,7 @@ namespace CardProg3.windows
                     MessageBox.Show(ex.Message);
                 }
             }
-            this.spcr.Close();
+            this.lector.Close();
             this.Cursor = Cursors.Arrow;
         }
 
